@@ -122,7 +122,7 @@ namespace PWUpdateInstaller.Forms
             if ((object)m_InfoItem == (object)sender)
             {
                 prgBar.Value = (int)m_InfoItem.DownloadProgress;
-                if (m_InfoItem.DownloadState == PWType.UpdateInfoDownloadComplete)
+                if (m_InfoItem.DownloadState == PWType.eReady)
                 {
                     this.Close();
                 }
