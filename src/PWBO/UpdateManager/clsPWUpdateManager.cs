@@ -209,6 +209,8 @@ namespace PWBO.UpdateManager
 
       string httplogpath = clsRegistry.GetRegValue(this.m_PWBO.UserInterface.SystemInformation.KeySettings, "", "", "UpdateManagerHttpLog", "").ToString();
       clsHttpHelper.SetLogWriter(httplogpath);
+
+      this.m_ServerAddress = clsRegistry.GetRegValue(this.m_PWBO.UserInterface.SystemInformation.KeySettings, "", "", "UpdateManagerServer", this.m_ServerAddress).ToString();
     }
 
     /// <summary>
@@ -591,16 +593,17 @@ namespace PWBO.UpdateManager
     IQuaneVelUpdateInfo IQuaneVelUpdateManager.GetUpdateInfo(IQuaneVelDescriptor sourceobject)
     {
       string id = sourceobject.Id;
-      // The type is always Undefined here, so only update infos of type Undefined can match
-      // through this overload.
+      // Any other descriptor is looked up as an update of type Undefined.
       PWID.Enumerations.QuaneVelEnumUpdateInfoType infotype = PWID.Enumerations.QuaneVelEnumUpdateInfoType.Undefined;
 
       if (sourceobject is IQuaneVelCatalogueNode)
       {
         IQuaneVelCatalogueNode cataloguenode = sourceobject as IQuaneVelCatalogueNode;
 
-        // For a catalogue node the lookup uses its DTM id rather than the descriptor id.
+        // For a catalogue node the lookup uses its DTM id rather than the descriptor id, among the
+        // DTM packages.
         id = cataloguenode.DTMId;
+        infotype = PWID.Enumerations.QuaneVelEnumUpdateInfoType.Dtms;
       }
 
       return this.GetUpdateInfo(infotype, id);
@@ -873,7 +876,7 @@ namespace PWBO.UpdateManager
         }
         else
         {
-          asyncres.SetAsCompleted(null);
+          asyncres.SetAsCompleted(true);
         }
 
         PWDebug.TraceOut();

@@ -460,8 +460,8 @@ namespace PWBO.UpdateManager.Classes
           }
           else
           {
-            m_LocalInstallItem.Error = ex.Message;
             m_LocalInstallItem.SetState(QuaneVelEnumUpdateInfoDownloadState.eNone, true);
+            m_LocalInstallItem.Error = ex.Message;
           }
           m_LocalInstallItem.SaveChanges();
         }
@@ -476,8 +476,8 @@ namespace PWBO.UpdateManager.Classes
                        "## END       : " + DateTime.Now.ToString("yyyy-dd-MM HH:mm:ss.ffffzzz"));
         lock (m_LockObject)
         {
-          m_LocalInstallItem.Error = ex.Message;
           m_LocalInstallItem.SetState(QuaneVelEnumUpdateInfoDownloadState.eNone, true);
+          m_LocalInstallItem.Error = ex.Message;
           m_LocalInstallItem.SaveChanges();
         }
 

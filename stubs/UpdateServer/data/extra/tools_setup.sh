@@ -1,0 +1,3 @@
+#!/bin/sh
+echo "Installing the tools"
+exit 0
