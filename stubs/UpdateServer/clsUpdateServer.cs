@@ -4,6 +4,8 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 
 namespace UpdateServer
@@ -12,7 +14,7 @@ namespace UpdateServer
   {
     public const int CDEFAULTPORT = 8765;
 
-    private readonly HttpListener m_Listener = new HttpListener();
+    private readonly TcpListener m_Listener;
     private readonly string m_Folder;
 
     /// <param name="bytespersecond">Rate limit of each answer; 0 for none.</param>
@@ -20,7 +22,7 @@ namespace UpdateServer
     {
       m_Folder = Path.GetFullPath(folder);
       BytesPerSecond = bytespersecond;
-      m_Listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+      m_Listener = new TcpListener(IPAddress.Loopback, port);
       m_Listener.Start();
       new Thread(Listen) { IsBackground = true }.Start();
     }
@@ -29,54 +31,67 @@ namespace UpdateServer
 
     private void Listen()
     {
-      while (m_Listener.IsListening)
+      try
       {
-        try
+        while (true)
         {
-          HttpListenerContext context = m_Listener.GetContext();
-          ThreadPool.QueueUserWorkItem(state => Answer(context));
+          TcpClient client = m_Listener.AcceptTcpClient();
+          ThreadPool.QueueUserWorkItem(state => Answer(client));
         }
-        catch (Exception)
-        {
-          // The listener was stopped.
-        }
+      }
+      catch (SocketException)
+      {
+        // The listener was stopped.
       }
     }
 
-    private void Answer(HttpListenerContext context)
+    /// <summary>Answers one request and closes the connection.</summary>
+    private void Answer(TcpClient client)
     {
-      HttpListenerRequest request = context.Request;
-      HttpListenerResponse response = context.Response;
-      Console.WriteLine(request.HttpMethod + " " + request.Url.AbsolutePath + (request.Headers["Range"] != null ? " Range: " + request.Headers["Range"] : ""));
       try
       {
-        string path = Path.GetFullPath(Path.Combine(m_Folder, Uri.UnescapeDataString(request.Url.AbsolutePath).TrimStart('/')));
-        if (!path.StartsWith(m_Folder, StringComparison.Ordinal) || !File.Exists(path))
+        using (client)
+        using (NetworkStream stream = client.GetStream())
         {
-          response.StatusCode = 404;
-          return;
-        }
-        byte[] content = File.ReadAllBytes(path);
-        long start = 0;
-        string range = request.Headers["Range"];
-        if (range != null && range.StartsWith("bytes=") && range.EndsWith("-"))
-        {
-          start = Math.Min(long.Parse(range.Substring(6, range.Length - 7)), content.Length);
-          response.StatusCode = 206;
-          response.AddHeader("Content-Range", "bytes " + start + "-" + (content.Length - 1) + "/" + content.Length);
-        }
-        response.ContentLength64 = content.Length - start;
-        if (request.HttpMethod == "HEAD")
-        {
-          return;
-        }
-        int chunk = BytesPerSecond > 0 ? Math.Max(1, BytesPerSecond / 10) : 65536;
-        for (long offset = start; offset < content.Length; offset += chunk)
-        {
-          response.OutputStream.Write(content, (int)offset, (int)Math.Min(chunk, content.Length - offset));
-          if (BytesPerSecond > 0)
+          StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+          string[] requestline = reader.ReadLine().Split(' ');
+          string range = null;
+          string line;
+          while (!string.IsNullOrEmpty(line = reader.ReadLine()))
           {
-            Thread.Sleep(100);
+            if (line.StartsWith("Range:", StringComparison.OrdinalIgnoreCase))
+            {
+              range = line.Substring(6).Trim();
+            }
+          }
+          Console.WriteLine(requestline[0] + " " + requestline[1] + (range != null ? " Range: " + range : ""));
+          string path = Path.GetFullPath(Path.Combine(m_Folder, Uri.UnescapeDataString(requestline[1]).TrimStart('/')));
+          if (!path.StartsWith(m_Folder, StringComparison.Ordinal) || !File.Exists(path))
+          {
+            Send(stream, "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+            return;
+          }
+          byte[] content = File.ReadAllBytes(path);
+          long start = 0;
+          string status = "200 OK";
+          if (range != null && range.StartsWith("bytes=") && range.EndsWith("-"))
+          {
+            start = Math.Min(long.Parse(range.Substring(6, range.Length - 7)), content.Length);
+            status = "206 Partial Content\r\nContent-Range: bytes " + start + "-" + (content.Length - 1) + "/" + content.Length;
+          }
+          Send(stream, "HTTP/1.1 " + status + "\r\nContent-Length: " + (content.Length - start) + "\r\nConnection: close\r\n\r\n");
+          if (requestline[0] == "HEAD")
+          {
+            return;
+          }
+          int chunk = BytesPerSecond > 0 ? Math.Max(1, BytesPerSecond / 10) : content.Length;
+          for (long offset = start; offset < content.Length; offset += chunk)
+          {
+            stream.Write(content, (int)offset, (int)Math.Min(chunk, content.Length - offset));
+            if (BytesPerSecond > 0)
+            {
+              Thread.Sleep(100);
+            }
           }
         }
       }
@@ -84,22 +99,17 @@ namespace UpdateServer
       {
         Console.WriteLine("Answer ended: " + excep.Message);
       }
-      finally
-      {
-        try
-        {
-          response.Close();
-        }
-        catch (Exception)
-        {
-          // The client has gone.
-        }
-      }
+    }
+
+    private static void Send(Stream stream, string text)
+    {
+      byte[] bytes = Encoding.ASCII.GetBytes(text);
+      stream.Write(bytes, 0, bytes.Length);
     }
 
     public void Dispose()
     {
-      m_Listener.Close();
+      m_Listener.Stop();
     }
   }
 
