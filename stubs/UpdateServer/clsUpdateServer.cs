@@ -39,7 +39,7 @@ namespace UpdateServer
           ThreadPool.QueueUserWorkItem(state => Answer(client));
         }
       }
-      catch (SocketException)
+      catch (Exception)
       {
         // The listener was stopped.
       }

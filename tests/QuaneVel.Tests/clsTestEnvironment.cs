@@ -28,6 +28,12 @@ namespace QuaneVel.Tests
     private readonly List<clsPWUpdateManager> m_Managers = new List<clsPWUpdateManager>();
     private readonly string m_KeyPath = @"Software\QuaneVel\Tests\" + Guid.NewGuid();
 
+    static clsTestEnvironment()
+    {
+      // Mono probes for .dll and .exe only, while the installer's file is named PWUpdateInstaller.Exe.
+      AppDomain.CurrentDomain.AssemblyResolve += (sender, e) => e.Name.StartsWith("PWUpdateInstaller,") ? System.Reflection.Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PWUpdateInstaller.Exe")) : null;
+    }
+
     public clsTestEnvironment()
     {
       TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
