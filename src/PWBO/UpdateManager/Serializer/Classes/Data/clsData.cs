@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
 using PWBO.UpdateManager.Serializer.Classes.Data.DataItem;
@@ -76,6 +77,17 @@ namespace PWBO.UpdateManager.Serializer.Classes.Data
       {
         Items.RemoveAll(item => type.IsInstanceOfType(item) && (match == null || match(item)));
       }
+    }
+
+    /// <summary>The XML text of a date and time, null for none.</summary>
+    internal static string ToXmlDate(DateTime? value)
+    {
+      return value.HasValue ? value.Value.ToString("o", CultureInfo.InvariantCulture) : null;
+    }
+
+    internal static DateTime? FromXmlDate(string text)
+    {
+      return text == null ? (DateTime?)null : DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
     }
 
     /// <summary>Links every item below this node to its parent after it has been read from XML.</summary>

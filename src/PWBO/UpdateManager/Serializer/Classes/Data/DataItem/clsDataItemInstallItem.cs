@@ -51,7 +51,7 @@ namespace PWBO.UpdateManager.Serializer.Classes.Data.DataItem
     public string DateText
     {
       get { return Date.HasValue ? Date.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : null; }
-      set { Date = value == null ? (DateTime?)null : DateTime.Parse(value, CultureInfo.InvariantCulture); }
+      set { Date = FromXmlDate(value); }
     }
 
     [XmlAttribute]

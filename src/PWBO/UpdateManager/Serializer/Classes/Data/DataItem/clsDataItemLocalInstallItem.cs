@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 using PWBO.UpdateManager.Serializer.Classes.Data.DataFile;
@@ -56,8 +55,8 @@ namespace PWBO.UpdateManager.Serializer.Classes.Data.DataItem
     [XmlAttribute("ErrorDate")]
     public string ErrorDateText
     {
-      get { return ErrorDate.HasValue ? ErrorDate.Value.ToString("o", CultureInfo.InvariantCulture) : null; }
-      set { ErrorDate = value == null ? (DateTime?)null : DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind); }
+      get { return ToXmlDate(ErrorDate); }
+      set { ErrorDate = FromXmlDate(value); }
     }
 
     [XmlAttribute]

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Xml.Serialization;
 
 namespace PWBO.UpdateManager.Serializer.Classes.Data.DataItem
@@ -77,8 +76,8 @@ namespace PWBO.UpdateManager.Serializer.Classes.Data.DataItem
     [XmlAttribute("LastUpdate")]
     public string LastUpdateText
     {
-      get { return LastUpdate.HasValue ? LastUpdate.Value.ToString("o", CultureInfo.InvariantCulture) : null; }
-      set { LastUpdate = value == null ? (DateTime?)null : DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind); }
+      get { return ToXmlDate(LastUpdate); }
+      set { LastUpdate = FromXmlDate(value); }
     }
 
     /// <summary>Records the end of an update: its error, none when exception is null, and the time.</summary>
