@@ -31,9 +31,9 @@ namespace PWUtil5
   public class clsPWBase : clsBase, IQuaneVelDescriptor
   {
     private static int s_LastId;
-    private readonly string m_Id = GetType_Id();
+    private readonly string m_Id = NewId();
 
-    private static string GetType_Id()
+    private static string NewId()
     {
       return Interlocked.Increment(ref s_LastId).ToString();
     }
