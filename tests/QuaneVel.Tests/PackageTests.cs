@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using PWBO.UpdateManager.Classes;
@@ -101,6 +104,56 @@ namespace QuaneVel.Tests
     }
 
     [Fact]
+    public void PauseReturnsWhileTheServerStallsMidTransfer()
+    {
+      TcpListener stalling = new TcpListener(IPAddress.Loopback, 0);
+      stalling.Start();
+      List<TcpClient> clients = new List<TcpClient>();
+      new Thread(() =>
+      {
+        try
+        {
+          while (true)
+          {
+            TcpClient client = stalling.AcceptTcpClient();
+            clients.Add(client);
+            StreamReader reader = new StreamReader(client.GetStream());
+            string request = reader.ReadLine();
+            while (reader.ReadLine() != "")
+            {
+            }
+            byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: 4921\r\n\r\n" + (request.StartsWith("GET") ? new string('x', 100) : ""));
+            client.GetStream().Write(answer, 0, answer.Length);
+          }
+        }
+        catch (SocketException)
+        {
+        }
+      }) { IsBackground = true }.Start();
+      m_Env.Edit("main/frame.pwupd", "127.0.0.1:" + m_Env.Port + "/main/frame_setup.sh", "127.0.0.1:" + ((IPEndPoint)stalling.LocalEndpoint).Port + "/frame_setup.sh");
+      IQuaneVelUpdateManager manager = m_Env.Refreshed();
+      IQuaneVelUpdateInfo frame = clsTestEnvironment.Update(manager, clsTestEnvironment.CFRAME);
+      Assert.True(manager.EndStartResumeDownload(manager.BeginStartResumeDownload(frame, null, null)));
+      Assert.True(clsTestEnvironment.WaitFor(() => clients.Count == 2));
+      Thread.Sleep(500);
+
+      try
+      {
+        IAsyncResult pause = manager.BeginPauseDownload(frame, null, null);
+        Assert.True(pause.AsyncWaitHandle.WaitOne(5000));
+        Assert.Equal(QuaneVelEnumUpdateInfoDownloadState.ePaused, frame.DownloadState);
+        Thread.Sleep(1000);
+        Assert.Equal("", frame.Error);
+        Assert.Equal(QuaneVelEnumUpdateInfoDownloadState.ePaused, frame.DownloadState);
+      }
+      finally
+      {
+        stalling.Stop();
+        clients.ForEach(client => client.Close());
+      }
+    }
+
+    [Fact]
     public void DiscardDeletesThePackageAndTheNextStartDownloadsFromZero()
     {
       IQuaneVelUpdateInfo dtm = Start(clsTestEnvironment.CDTM);
@@ -113,6 +166,15 @@ namespace QuaneVel.Tests
       Start(clsTestEnvironment.CDTM);
       Assert.True(Ends(dtm, QuaneVelEnumUpdateInfoDownloadState.eReady));
       Assert.Single(CachedPackages(dtm));
+
+      m_Env.Server.BytesPerSecond = 1000;
+      IQuaneVelUpdateInfo frame = Start(clsTestEnvironment.CFRAME);
+      Assert.True(m_Manager.EndDiscardPackageDownload(m_Manager.BeginDiscardPackageDownload(frame, null, null)));
+      Thread.Sleep(500);
+      Assert.Equal(QuaneVelEnumUpdateInfoDownloadState.eNone, frame.DownloadState);
+      m_Env.Server.BytesPerSecond = 0;
+      Start(clsTestEnvironment.CFRAME);
+      Assert.True(Ends(frame, QuaneVelEnumUpdateInfoDownloadState.eReady));
     }
 
     [Fact]

@@ -369,12 +369,9 @@ namespace PWBO.UpdateManager.Classes
               int sizeread = 0;
               do
               {
-                // Each read happens under the lock, so StopDownload cannot abort the request in
-                // the middle of a read.
-                lock (m_LockObject)
-                {
-                  sizeread = responseStream.Read(buffer, 0, buffer.Length);
-                }
+                // The read runs outside the lock, so StopDownload can abort a read that waits on a
+                // stalled server; the aborted read then fails with RequestCanceled.
+                sizeread = responseStream.Read(buffer, 0, buffer.Length);
                 if (sizeread > 0)
                 {
                   fs.Write(buffer, 0, sizeread);
@@ -453,10 +450,13 @@ namespace PWBO.UpdateManager.Classes
         lock (m_LockObject)
         {
           // An abort started by Pause or Stop counts as a pause, not as an error, so the partial
-          // file stays usable.
+          // file stays usable. An item that DiscardDownload has reset stays eNone.
           if (ex.Status == WebExceptionStatus.RequestCanceled)
           {
-            m_LocalInstallItem.SetState(QuaneVelEnumUpdateInfoDownloadState.ePaused, true);
+            if (m_LocalInstallItem.State != QuaneVelEnumUpdateInfoDownloadState.eNone)
+            {
+              m_LocalInstallItem.SetState(QuaneVelEnumUpdateInfoDownloadState.ePaused, true);
+            }
           }
           else
           {
