@@ -59,6 +59,12 @@ namespace QuaneVel.Tests
       Assert.Equal("ManufacturerId=0x26;DeviceType=0x4712", raised);
       Assert.Null(node.EndGetIdentificationInformation(node.BeginGetIdentificationInformation("id", "PROFIBUS", null, null)));
       Assert.Null(raised);
+
+      IQuaneVelCatalogueNode failing = Node(0);
+      failing.GetIdentificationInformationEvent += (sender, e) => { throw new InvalidOperationException("subscriber failed"); };
+      IAsyncResult identification = failing.BeginGetIdentificationInformation("id", "HART", null, null);
+      Assert.True(identification.AsyncWaitHandle.WaitOne(5000));
+      Assert.Equal("subscriber failed", Assert.Throws<InvalidOperationException>(() => failing.EndGetIdentificationInformation(identification)).Message);
     }
 
     [Fact]

@@ -355,13 +355,14 @@ namespace PWBO.UpdateManager.Classes
     /// <param name="state"></param>
     private void ActionGetIdentificationInformation(Object state)
     {
+      PWUtil5.AsyncResult<Object> AsyncResult = null;
       try
       {
         PWUtil5.PWDebug.TraceIn();
 
         PWUtil5.ActionParameterResult1<string> param = (PWUtil5.ActionParameterResult1<string>)state;
 
-        PWUtil5.AsyncResult<Object> AsyncResult = (PWUtil5.AsyncResult<Object>)(param).AsyncResult;
+        AsyncResult = (PWUtil5.AsyncResult<Object>)(param).AsyncResult;
 
         Exception exError = null;
 
@@ -419,9 +420,13 @@ namespace PWBO.UpdateManager.Classes
       }
       catch (Exception excp)
       {
-        // Outer catch: this runs as a started action, so an exception here, such as a wrong state
-        // type, is only shown by the debug helper and the async result is not completed.
+        // Outer catch: this runs as a started action, so an exception here, such as one thrown by
+        // an event subscriber, is shown by the debug helper and ends the call with that exception.
         PWUtil5.PWDebug.ShowException(excp);
+        if (AsyncResult != null && !AsyncResult.IsCompleted)
+        {
+          AsyncResult.SetAsCompleted(excp, false);
+        }
       }
     }
 
