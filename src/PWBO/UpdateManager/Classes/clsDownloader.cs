@@ -61,6 +61,13 @@ namespace PWBO.UpdateManager.Classes
     /// </summary>
     public void DiscardDownload()
     {
+      // A read that waits on a stalled server holds the lock; aborting the request first ends
+      // that read with RequestCanceled, so the lock is free.
+      HttpWebRequest request = m_WebRequest;
+      if (request != null)
+      {
+        request.Abort();
+      }
       lock (m_LockObject)
       {
         string filepath = Path.Combine(m_InfoItem.UpdateManager.LocalCachePath, m_LocalInstallItem.LocalFile);
@@ -92,6 +99,13 @@ namespace PWBO.UpdateManager.Classes
     public void PauseDownload()
     {
       bool test = false;
+      // A read that waits on a stalled server holds the lock; aborting the request first ends
+      // that read with RequestCanceled, so the lock is free.
+      HttpWebRequest request = m_WebRequest;
+      if (request != null)
+      {
+        request.Abort();
+      }
       lock (m_LockObject)
       {
         if (m_LocalInstallItem.State == QuaneVelEnumUpdateInfoDownloadState.eDownloading)
@@ -352,7 +366,12 @@ namespace PWBO.UpdateManager.Classes
           using (FileStream fs = File.OpenWrite(filepath))
           {
             // The write starts at the end of the file, which matches the Range offset sent in
-            // StartDownload.
+            // StartDownload. A server that ignores the range answers with the whole file, which
+            // then replaces the partial data.
+            if (response.StatusCode != HttpStatusCode.PartialContent)
+            {
+              fs.SetLength(0);
+            }
             fs.Seek(0, SeekOrigin.End);
 
             step = "GetResponseStream";
@@ -369,9 +388,13 @@ namespace PWBO.UpdateManager.Classes
               int sizeread = 0;
               do
               {
-                // The read runs outside the lock, so StopDownload can abort a read that waits on a
-                // stalled server; the aborted read then fails with RequestCanceled.
-                sizeread = responseStream.Read(buffer, 0, buffer.Length);
+                // Each read happens under the lock, so StopDownload cannot abort the request in
+                // the middle of a read. A read that waits on a stalled server is aborted by
+                // PauseDownload or DiscardDownload before they take the lock.
+                lock (m_LockObject)
+                {
+                  sizeread = responseStream.Read(buffer, 0, buffer.Length);
+                }
                 if (sizeread > 0)
                 {
                   fs.Write(buffer, 0, sizeread);
