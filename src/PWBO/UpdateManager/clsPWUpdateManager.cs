@@ -482,9 +482,12 @@ namespace PWBO.UpdateManager
       get
       {
         // Unlike the catalogue, this returns a snapshot copy, so later refreshes do not change a
-        // collection already handed out.
-        return (new List<IQuaneVelUpdateInfo>(
-            this.m_UpdateInfoList.ToArray().Cast<IQuaneVelUpdateInfo>())).AsReadOnly();
+        // collection already handed out. It is taken under the lock of SetServer.
+        lock (this.m_LockObject)
+        {
+          return (new List<IQuaneVelUpdateInfo>(
+              this.m_UpdateInfoList.ToArray().Cast<IQuaneVelUpdateInfo>())).AsReadOnly();
+        }
       }
     }
 
@@ -614,8 +617,9 @@ namespace PWBO.UpdateManager
     {
       IQuaneVelUpdateInfo rval = null;
 
-      // The first matching item is returned; null if none matches.
-      foreach (clsUpdateInfoItem item in this.m_UpdateInfoList)
+      // The first matching item is returned; null if none matches. The search runs on the copy
+      // that Collection takes under the lock of SetServer, never on a list being rebuilt.
+      foreach (clsUpdateInfoItem item in ((IQuaneVelUpdateManager)this).Collection)
       {
         if (item.UpdateInfoType == infotype && id == item.TypeId)
         {

@@ -127,7 +127,10 @@ namespace PWBO.UpdateManager.Classes
             using (Graphics gc = Graphics.FromImage(bmpIcon))
             {
               //----------
-              gc.DrawIcon(new Icon(m_ItemCatalogueNode.Icon, 32, 32), new Rectangle(0, 0, 32, 32));
+              using (Icon deviceicon = new Icon(m_ItemCatalogueNode.Icon, 32, 32))
+              {
+                gc.DrawIcon(deviceicon, new Rectangle(0, 0, 32, 32));
+              }
               // The overlay must be drawn after the device icon, otherwise the device icon would
               // cover it.
               gc.DrawImage(Properties.Resources.UPMGN_OVERLAY_32x32, new Rectangle(0, 0, 32, 32));
@@ -136,6 +139,8 @@ namespace PWBO.UpdateManager.Classes
               //------------
               m_Icon = Icon.FromHandle(bmpIcon.GetHicon());
             }
+            // The icon handle is a copy, so the bitmap is no longer needed.
+            bmpIcon.Dispose();
           }
           // The same Icon instance is returned on every later call, so callers should not dispose
           // it.

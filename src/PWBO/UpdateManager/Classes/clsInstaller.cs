@@ -57,7 +57,7 @@ namespace PWBO.UpdateManager.Classes
       {
         m_LocalInstallItem.Error = ex.Message;
         m_LocalInstallItem.SaveChanges();
-        m_InfoItem.UpdateManager.TriggerStateProgressChange(m_InfoItem);
+        m_InfoItem.TriggerStateProgressChange();
       }
     }
 

@@ -34,6 +34,8 @@ namespace PWBO.UpdateManager.Classes.General
       catch
       {
       }
+      // Releases the process handle; the started program keeps running.
+      cmdProcess.Dispose();
       return bResult;
     }
 
