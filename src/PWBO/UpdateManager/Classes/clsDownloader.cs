@@ -278,7 +278,10 @@ namespace PWBO.UpdateManager.Classes
             m_WebRequest.AddRange(m_LocalInstallItem.DonwloadSize);
           }
 
-          m_WebRequest.BeginGetResponse(new AsyncCallback(WebRequest_Download), m_WebRequest);
+          // A response that is already there completes the request synchronously, and its callback
+          // would then run the whole download on this thread under the lock; the callback is
+          // therefore handed to the thread pool, so the start returns at once.
+          m_WebRequest.BeginGetResponse(ar => ThreadPool.QueueUserWorkItem(state => WebRequest_Download(ar)), m_WebRequest);
         }
 
       }
