@@ -139,12 +139,15 @@ namespace QuaneVel.Tests
 
       try
       {
+        List<QuaneVelEnumUpdateInfoDownloadState> raised = new List<QuaneVelEnumUpdateInfoDownloadState>();
+        manager.StateProgressChanged += (sender, e) => raised.Add(((IQuaneVelUpdateInfo)sender).DownloadState);
         IAsyncResult pause = manager.BeginPauseDownload(frame, null, null);
         Assert.True(pause.AsyncWaitHandle.WaitOne(5000));
         Assert.Equal(QuaneVelEnumUpdateInfoDownloadState.ePaused, frame.DownloadState);
         Thread.Sleep(1000);
         Assert.Equal("", frame.Error);
         Assert.Equal(QuaneVelEnumUpdateInfoDownloadState.ePaused, frame.DownloadState);
+        Assert.Equal(QuaneVelEnumUpdateInfoDownloadState.ePaused, Assert.Single(raised));
       }
       finally
       {

@@ -473,15 +473,18 @@ namespace PWBO.UpdateManager.Classes
         clsHttpHelper.WriteLog("## RESPONSE  FILEREAD: " + m_Address + "\n" +
                                  "## Exception: (" + step + ") " + ex.Message + "\n" +
                                  "## END       : " + DateTime.Now.ToString("yyyy-dd-MM HH:mm:ss.ffffzzz"));
+        bool paused = false;
         lock (m_LockObject)
         {
           // An abort started by Pause or Stop counts as a pause, not as an error, so the partial
-          // file stays usable. An item that DiscardDownload has reset stays eNone.
+          // file stays usable. An item that DiscardDownload has reset stays eNone. When the aborted
+          // read ends before PauseDownload takes the lock, the pause is recorded and raised here.
           if (ex.Status == WebExceptionStatus.RequestCanceled)
           {
-            if (m_LocalInstallItem.State != QuaneVelEnumUpdateInfoDownloadState.eNone)
+            if (m_LocalInstallItem.State == QuaneVelEnumUpdateInfoDownloadState.eDownloading)
             {
               m_LocalInstallItem.SetState(QuaneVelEnumUpdateInfoDownloadState.ePaused, true);
+              paused = true;
             }
           }
           else
@@ -490,6 +493,10 @@ namespace PWBO.UpdateManager.Classes
             m_LocalInstallItem.Error = ex.Message;
           }
           m_LocalInstallItem.SaveChanges();
+        }
+        if (paused)
+        {
+          m_InfoItem.TriggerStateProgressChange();
         }
 
       }
