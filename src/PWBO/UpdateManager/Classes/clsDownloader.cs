@@ -94,7 +94,7 @@ namespace PWBO.UpdateManager.Classes
 
     /// <summary>
     /// Only an item in eDownloading changes to ePaused. The aborted request then ends in
-    /// WebRequest_Download with RequestCanceled, which also records ePaused.
+    /// WebRequest_Download with RequestCanceled, which records ePaused if it gets there first.
     /// </summary>
     public void PauseDownload()
     {
