@@ -61,13 +61,7 @@ namespace PWBO.UpdateManager.Classes
     /// </summary>
     public void DiscardDownload()
     {
-      // A read that waits on a stalled server holds the lock; aborting the request first ends
-      // that read with RequestCanceled, so the lock is free.
-      HttpWebRequest request = m_WebRequest;
-      if (request != null)
-      {
-        request.Abort();
-      }
+      AbortRequest();
       lock (m_LockObject)
       {
         string filepath = Path.Combine(m_InfoItem.UpdateManager.LocalCachePath, m_LocalInstallItem.LocalFile);
@@ -99,13 +93,7 @@ namespace PWBO.UpdateManager.Classes
     public void PauseDownload()
     {
       bool test = false;
-      // A read that waits on a stalled server holds the lock; aborting the request first ends
-      // that read with RequestCanceled, so the lock is free.
-      HttpWebRequest request = m_WebRequest;
-      if (request != null)
-      {
-        request.Abort();
-      }
+      AbortRequest();
       lock (m_LockObject)
       {
         if (m_LocalInstallItem.State == QuaneVelEnumUpdateInfoDownloadState.eDownloading)
@@ -328,6 +316,20 @@ namespace PWBO.UpdateManager.Classes
     }
 
 
+    /// <summary>
+    /// A read that waits on a stalled server holds the lock; aborting the request before the lock
+    /// is taken ends that read with RequestCanceled, so the lock is free.
+    /// </summary>
+    private void AbortRequest()
+    {
+      HttpWebRequest request = m_WebRequest;
+      if (request != null)
+      {
+        request.Abort();
+      }
+    }
+
+
     public bool Paused
     {
       get
@@ -392,8 +394,8 @@ namespace PWBO.UpdateManager.Classes
               do
               {
                 // Each read happens under the lock, so StopDownload cannot abort the request in
-                // the middle of a read. A read that waits on a stalled server is aborted by
-                // PauseDownload or DiscardDownload before they take the lock.
+                // the middle of a read. A read that waits on a stalled server is aborted through
+                // AbortRequest, which PauseDownload and DiscardDownload call before they take it.
                 lock (m_LockObject)
                 {
                   sizeread = responseStream.Read(buffer, 0, buffer.Length);
