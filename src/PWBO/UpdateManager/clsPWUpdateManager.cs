@@ -167,22 +167,22 @@ namespace PWBO.UpdateManager
     {
       try
       {
-        string quanevelserver = "";
+        string certificatetext = "";
 
-        using (Stream receipt = Assembly.GetExecutingAssembly().GetManifestResourceStream("PWBO.UpdateManager.Resources.quanevel.crt"))
+        using (Stream certificatestream = Assembly.GetExecutingAssembly().GetManifestResourceStream("PWBO.UpdateManager.Resources.quanevel.crt"))
         {
-          if (receipt != null)
+          if (certificatestream != null)
           {
-            using (StreamReader sr = new StreamReader(receipt))
+            using (StreamReader sr = new StreamReader(certificatestream))
             {
-              quanevelserver = sr.ReadToEnd();
+              certificatetext = sr.ReadToEnd();
             }
           }
         }
 
-        if (!string.IsNullOrEmpty(quanevelserver))
+        if (!string.IsNullOrEmpty(certificatetext))
         {
-          this.m_Certificate = new clsCertificate(quanevelserver);
+          this.m_Certificate = new clsCertificate(certificatetext);
         }
         else
         {
@@ -311,9 +311,9 @@ namespace PWBO.UpdateManager
               if (newitem.Id == olditem.Id)
               {
                 // Check if error
-                if (newitem.GetItem<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemLocalState>(true).LastError != "")
+                if (newitem.GetItem<clsDataItemLocalState>(true).LastError != "")
                 {
-                  foreach (PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem oldupdateitem in olditem.GetItems<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem>())
+                  foreach (clsDataItemDownloadItem oldupdateitem in olditem.GetItems<clsDataItemDownloadItem>())
                   {
                     removeids.Add(oldupdateitem.LocalFileId);
                   }
@@ -322,15 +322,15 @@ namespace PWBO.UpdateManager
                 }
 
                 // Compare
-                IList<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem> newupdateitemlist = newitem.GetItems<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem>();
-                IList<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem> oldupdateitemlist = olditem.GetItems<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem>();
+                IList<clsDataItemDownloadItem> newupdateitemlist = newitem.GetItems<clsDataItemDownloadItem>();
+                IList<clsDataItemDownloadItem> oldupdateitemlist = olditem.GetItems<clsDataItemDownloadItem>();
 
 
-                foreach (PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem olddownloaditem in oldupdateitemlist)
+                foreach (clsDataItemDownloadItem olddownloaditem in oldupdateitemlist)
                 {
                   bool found = false;
 
-                  foreach (PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem newdownloaditem in newupdateitemlist)
+                  foreach (clsDataItemDownloadItem newdownloaditem in newupdateitemlist)
                   {
                     // Download items are matched by Id; a match inherits the old LocalFileId, so
                     // an already downloaded or partly downloaded file stays linked to the new
@@ -387,11 +387,11 @@ namespace PWBO.UpdateManager
         IList<clsDataItemServer> localserver;
         localserver = server.GetItems<clsDataItemServer>();
 
-        List<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem> downloadlist = new List<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem>();
+        List<clsDataItemDownloadItem> downloadlist = new List<clsDataItemDownloadItem>();
 
         foreach (clsDataItemServer localserveritem in localserver)
         {
-          downloadlist.AddRange(localserveritem.GetItems<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem>());
+          downloadlist.AddRange(localserveritem.GetItems<clsDataItemDownloadItem>());
         }
 
 
@@ -400,22 +400,22 @@ namespace PWBO.UpdateManager
         this.m_UpdateInfoList.Clear();
         this.m_CatalogueItemList.Clear();
 
-        foreach (PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem item in downloadlist)
+        foreach (clsDataItemDownloadItem item in downloadlist)
         {
           clsUpdateInfoItem newinfo = new clsUpdateInfoItem(this, item);
           this.m_UpdateInfoList.Add(newinfo);
 
           // Only components of type Dtms contribute catalogue entries: one entry for each
           // catalogue node of each DTM, all sharing the same update info.
-          PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemComponent currentcomponent = item.InstallItem.Component;
+          clsDataItemComponent currentcomponent = item.InstallItem.Component;
 
-          if (currentcomponent.Type == PWID.Enumerations.QuaneVelEnumUpdateInfoType.Dtms)
+          if (currentcomponent.Type == QuaneVelEnumUpdateInfoType.Dtms)
           {
-            foreach (PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDtm dtmnode in currentcomponent.GetItems<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDtm>())
+            foreach (clsDataItemDtm dtmnode in currentcomponent.GetItems<clsDataItemDtm>())
             {
-              foreach (PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemCatalogueNode cataloguenode in dtmnode.GetItems<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemCatalogueNode>())
+              foreach (clsDataItemCatalogueNode cataloguenode in dtmnode.GetItems<clsDataItemCatalogueNode>())
               {
-                this.m_CatalogueItemList.Add(new PWBO.UpdateManager.Classes.clsCatalogueItem(newinfo, dtmnode, cataloguenode));
+                this.m_CatalogueItemList.Add(new clsCatalogueItem(newinfo, dtmnode, cataloguenode));
               }
             }
           }
@@ -597,7 +597,7 @@ namespace PWBO.UpdateManager
     {
       string id = sourceobject.Id;
       // Any other descriptor is looked up as an update of type Undefined.
-      PWID.Enumerations.QuaneVelEnumUpdateInfoType infotype = PWID.Enumerations.QuaneVelEnumUpdateInfoType.Undefined;
+      QuaneVelEnumUpdateInfoType infotype = QuaneVelEnumUpdateInfoType.Undefined;
 
       if (sourceobject is IQuaneVelCatalogueNode)
       {
@@ -606,7 +606,7 @@ namespace PWBO.UpdateManager
         // For a catalogue node the lookup uses its DTM id rather than the descriptor id, among the
         // DTM packages.
         id = cataloguenode.DTMId;
-        infotype = PWID.Enumerations.QuaneVelEnumUpdateInfoType.Dtms;
+        infotype = QuaneVelEnumUpdateInfoType.Dtms;
       }
 
       return this.GetUpdateInfo(infotype, id);
@@ -734,7 +734,7 @@ namespace PWBO.UpdateManager
         // Null until a server file has been loaded, either from the cache or from a refresh.
         if (this.m_Server != null)
         {
-          PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemLocalState i = this.m_Server.GetItem<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemLocalState>(true);
+          clsDataItemLocalState i = this.m_Server.GetItem<clsDataItemLocalState>(true);
 
           if (i != null)
           {
@@ -897,11 +897,11 @@ namespace PWBO.UpdateManager
     {
       Exception tmpexcep = null;
 
-      PWID.Interfaces.IQuaneVelWindow1 window = null;
+      IQuaneVelWindow1 window = null;
       float progress = 0;
       if (e != null)
       {
-        window = (PWID.Interfaces.IQuaneVelWindow1)e.Window;
+        window = (IQuaneVelWindow1)e.Window;
       }
 
       if (!Directory.Exists(this.m_LocalCachePath))
@@ -979,8 +979,8 @@ namespace PWBO.UpdateManager
             // servers each adds 16, ending at 98. An empty list skips the loop, so the division
             // never runs with zero.
             progress = progress + (50 / serverlist.Count);
-            Uri uri = new Uri(server.GetItem<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemFile>(true).Address);
-            IList<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem> updatelist = server.GetItems<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem>();
+            Uri uri = new Uri(server.GetItem<clsDataItemFile>(true).Address);
+            IList<clsDataItemDownloadItem> updatelist = server.GetItems<clsDataItemDownloadItem>();
 
             string statetext = "Read information from " + uri.Host;
 
@@ -996,7 +996,7 @@ namespace PWBO.UpdateManager
 
             // Install details of each download item are loaded without a window, so this step
             // reports no progress of its own.
-            clsDataFileBase.FactoryLoadSubStructureFromServer<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemDownloadItem, clsDataFileInstallItem>(server, null, 0, 100, true, null);
+            clsDataFileBase.FactoryLoadSubStructureFromServer<clsDataItemDownloadItem, clsDataFileInstallItem>(server, null, 0, 100, true, null);
 
 
 
@@ -1018,7 +1018,7 @@ namespace PWBO.UpdateManager
         // The file is kept and saved even when loading nested parts failed; the error is recorded
         // in its local state, and SetServer then drops cached files of entries that report an
         // error.
-        ldfs.GetItem<PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemLocalState>(true).SetException(excep);
+        ldfs.GetItem<clsDataItemLocalState>(true).SetException(excep);
         this.SetServer(ldfs, true);
       }
 
@@ -1028,7 +1028,7 @@ namespace PWBO.UpdateManager
       {
         if (e != null)
         {
-          IAsyncResult result = this.m_PWBO.UserInterface.BeginShowMessageBox(clsGuid.GetGuid(false), this, tmpexcep.Message, "Read Update information", PWID.Enumerations.QuaneVelEnumMessageTypes.WARNING);
+          IAsyncResult result = this.m_PWBO.UserInterface.BeginShowMessageBox(clsGuid.GetGuid(false), this, tmpexcep.Message, "Read Update information", QuaneVelEnumMessageTypes.WARNING);
           if (result != null)
           {
             this.m_PWBO.UserInterface.EndShowMessageBox(result);
@@ -1301,14 +1301,14 @@ namespace PWBO.UpdateManager
 
         // The action lock is taken and released at once, so this only checks that no install is
         // running; the window itself runs without holding it.
-        if (System.Threading.Monitor.TryEnter(this.m_ActionLockObject, clsPWUpdateManager.CLOCKTIMEOUT))
+        if (Monitor.TryEnter(this.m_ActionLockObject, CLOCKTIMEOUT))
         {
           this.m_LockedAction = "Create node";
-          System.Threading.Monitor.Exit(this.m_ActionLockObject);
+          Monitor.Exit(this.m_ActionLockObject);
 
           try
           {
-            AsyncActionHelper.ShowModalWindow(this.m_PWBO.UserInterface, actionparam.Result2, PWID.Enumerations.QuaneVelEnumUserinterfaceType.UpdateManager, "", null);
+            AsyncActionHelper.ShowModalWindow(this.m_PWBO.UserInterface, actionparam.Result2, QuaneVelEnumUserinterfaceType.UpdateManager, "", null);
 
             // After the update window closes no node is created; the action always completes with
             // a user cancel or the window error.
@@ -1410,7 +1410,7 @@ namespace PWBO.UpdateManager
       throw new NotSupportedException();
     }
 
-    IAsyncResult IQuaneVelDeviceInt.BeginCreateNodeFromBlob(IQuaneVelProjectNode parentnode, PWID.Interfaces.IQuaneVelPersistentDataItem data, AsyncCallback callback, object state)
+    IAsyncResult IQuaneVelDeviceInt.BeginCreateNodeFromBlob(IQuaneVelProjectNode parentnode, IQuaneVelPersistentDataItem data, AsyncCallback callback, object state)
     {
       throw new NotSupportedException();
     }
@@ -1420,7 +1420,7 @@ namespace PWBO.UpdateManager
       throw new NotSupportedException();
     }
 
-    IAsyncResult IQuaneVelDeviceInt.BeginCreateNodeFromClipboard(IQuaneVelProjectNode parentnode, PWID.Interfaces.IQuaneVelClipboardNode clipnode, bool rootnode, AsyncCallback callback, object state)
+    IAsyncResult IQuaneVelDeviceInt.BeginCreateNodeFromClipboard(IQuaneVelProjectNode parentnode, IQuaneVelClipboardNode clipnode, bool rootnode, AsyncCallback callback, object state)
     {
       throw new NotSupportedException();
     }
@@ -1430,7 +1430,7 @@ namespace PWBO.UpdateManager
       throw new NotSupportedException();
     }
 
-    IAsyncResult IQuaneVelDeviceInt.BeginCreatePersistentObjectFromPW4Data(PWID.Interfaces.IQuaneVelPersistentDataItem dataitem, string id, string parentid, string parentdtmid, string parentchannelname, ReadOnlyCollection<string> childrendtmids, string data, AsyncCallback callback, object state)
+    IAsyncResult IQuaneVelDeviceInt.BeginCreatePersistentObjectFromPW4Data(IQuaneVelPersistentDataItem dataitem, string id, string parentid, string parentdtmid, string parentchannelname, ReadOnlyCollection<string> childrendtmids, string data, AsyncCallback callback, object state)
     {
       throw new NotSupportedException();
     }
@@ -1476,7 +1476,7 @@ namespace PWBO.UpdateManager
       throw new NotSupportedException();
     }
 
-    IAsyncResult IQuaneVelDeviceInt.BeginGetCatalogueNodes(System.Threading.CancellationToken canceltoken, AsyncCallback callback, object state)
+    IAsyncResult IQuaneVelDeviceInt.BeginGetCatalogueNodes(CancellationToken canceltoken, AsyncCallback callback, object state)
     {
       throw new NotSupportedException();
     }
