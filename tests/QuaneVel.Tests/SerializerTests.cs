@@ -50,7 +50,7 @@ namespace QuaneVel.Tests
       Assert.Equal(record.ErrorDate, loaded.ErrorDate);
       Assert.Equal("rec.tmp", loaded.LocalFile);
       Assert.Equal(200, loaded.LocalFileSize);
-      Assert.Equal(50, loaded.DonwloadSize);
+      Assert.Equal(50, loaded.DownloadSize);
       Assert.Equal(25, loaded.Progress);
     }
 

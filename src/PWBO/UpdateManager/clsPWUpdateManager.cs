@@ -938,7 +938,7 @@ namespace PWBO.UpdateManager
           // downloaded file and reports the required program version instead.
           if (!string.IsNullOrEmpty(ldfs.FileVersion) && ldfs.FileVersion != "1")
           {
-            string version = ldfs.RquiredQuaneVelVersion;
+            string version = ldfs.RequiredQuaneVelVersion;
 
             if (string.IsNullOrEmpty(version))
             {

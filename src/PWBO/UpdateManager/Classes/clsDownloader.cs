@@ -74,7 +74,7 @@ namespace PWBO.UpdateManager.Classes
         }
 
         m_LocalInstallItem.Caption = m_DownloadItem.Caption;
-        m_LocalInstallItem.DeleteItems(typeof(PWBO.UpdateManager.Serializer.Classes.Data.DataItem.clsDataItemInstall), null);
+        m_LocalInstallItem.DeleteItems(typeof(clsDataItemInstall), null);
         m_LocalInstallItem.SetLocalFile("", 0);
         m_LocalInstallItem.SetState(QuaneVelEnumUpdateInfoDownloadState.eNone, true);
 
@@ -92,7 +92,7 @@ namespace PWBO.UpdateManager.Classes
     /// </summary>
     public void PauseDownload()
     {
-      bool test = false;
+      bool paused = false;
       AbortRequest();
       lock (m_LockObject)
       {
@@ -102,10 +102,10 @@ namespace PWBO.UpdateManager.Classes
 
           m_LocalInstallItem.SetState(QuaneVelEnumUpdateInfoDownloadState.ePaused, true);
           m_LocalInstallItem.SaveChanges();
-          test = true;
+          paused = true;
         }
       }
-      if (test)
+      if (paused)
       {
         m_InfoItem.TriggerStateProgressChange();
       }
@@ -183,7 +183,7 @@ namespace PWBO.UpdateManager.Classes
                   using (File.Create(localfile))
                   {
                   }
-                  PWUtil5.clsFile.AllowAllAccess(localfile);
+                  clsFile.AllowAllAccess(localfile);
                 }
                 catch (Exception ex_file)
                 {
@@ -261,9 +261,9 @@ namespace PWBO.UpdateManager.Classes
 
           // For example, with 5000 bytes already stored, AddRange(5000) requests bytes 5000 to the
           // end, and those are appended to the file.
-          if (m_LocalInstallItem.DonwloadSize > 0)
+          if (m_LocalInstallItem.DownloadSize > 0)
           {
-            m_WebRequest.AddRange(m_LocalInstallItem.DonwloadSize);
+            m_WebRequest.AddRange(m_LocalInstallItem.DownloadSize);
           }
 
           // A response that is already there completes the request synchronously, and its callback
@@ -410,7 +410,7 @@ namespace PWBO.UpdateManager.Classes
                   {
                     // Percent of the size from the HEAD request. For example, 50000 of 200000
                     // bytes gives 25. Listeners are notified only when the whole percent changes.
-                    int progress = (int)((float)size / (float)filesize * 100);
+                    int progress = (int)((float)size / filesize * 100);
 
                     if (progress != progress_old)
                     {

@@ -117,8 +117,9 @@ namespace PWBO.UpdateManager.Serializer.Classes.Data.DataFile
     [XmlAttribute]
     public string FileVersion { get; set; }
 
-    [XmlAttribute]
-    public string RquiredQuaneVelVersion { get; set; }
+    /// <summary>The server file names this attribute RquiredQuaneVelVersion.</summary>
+    [XmlAttribute("RquiredQuaneVelVersion")]
+    public string RequiredQuaneVelVersion { get; set; }
   }
 
   /// <summary>The download list of one server entry.</summary>

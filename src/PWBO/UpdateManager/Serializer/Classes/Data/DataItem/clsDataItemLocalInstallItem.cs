@@ -64,7 +64,7 @@ namespace PWBO.UpdateManager.Serializer.Classes.Data.DataItem
 
     /// <summary>Bytes of the local file on disk.</summary>
     [XmlIgnore]
-    public long DonwloadSize
+    public long DownloadSize
     {
       get
       {
@@ -83,7 +83,7 @@ namespace PWBO.UpdateManager.Serializer.Classes.Data.DataItem
         {
           return 100;
         }
-        return LocalFileSize > 0 ? Math.Min(100, DonwloadSize * 100f / LocalFileSize) : 0;
+        return LocalFileSize > 0 ? Math.Min(100, DownloadSize * 100f / LocalFileSize) : 0;
       }
     }
 
