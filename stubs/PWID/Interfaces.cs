@@ -139,7 +139,7 @@ namespace PWID.Interfaces
 
   public interface IQuaneVelCatalogueNode : IQuaneVelCatalogueNodeInfo, IQuaneVelDescriptor
   {
-    IAsyncResult BeginGetIdentificationInformation(string invokeid, string protocollid, AsyncCallback callback, object state);
+    IAsyncResult BeginGetIdentificationInformation(string invokeid, string protocolid, AsyncCallback callback, object state);
     object EndGetIdentificationInformation(IAsyncResult asyncResult);
     event EventHandler<QuaneVelEventActionIdentificationInformationArgs> GetIdentificationInformationEvent;
   }

@@ -1293,7 +1293,7 @@ namespace PWBO.UpdateManager
         PWDebug.TraceIn();
 
         ActionParameterResult3<IQuaneVelProjectNode, IQuaneVelCatalogueNode, bool> actionparam = (ActionParameterResult3<IQuaneVelProjectNode, IQuaneVelCatalogueNode, bool>)state;
-        AsyncResult<IQuaneVelProjectNode> alasyncresult = (AsyncResult<IQuaneVelProjectNode>)actionparam.AsyncResult;
+        AsyncResult<IQuaneVelProjectNode> asyncres = (AsyncResult<IQuaneVelProjectNode>)actionparam.AsyncResult;
 
         Exception excep = null;
 
@@ -1327,12 +1327,12 @@ namespace PWBO.UpdateManager
         // Finish action
         if (excep != null)
         {
-          alasyncresult.SetAsCompleted(excep);
+          asyncres.SetAsCompleted(excep);
         }
         else if (! notify)
         {
           // notify is never set, so a successful run would complete with a null node.
-          alasyncresult.SetAsCompleted(null);
+          asyncres.SetAsCompleted(null);
         }
 
         PWDebug.TraceOut();

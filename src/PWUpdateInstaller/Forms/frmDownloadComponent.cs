@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using PWID.Enumerations;
 using PWID.Interfaces;
 using PWBO.UpdateManager.Classes;
-using PWType = PWID.Enumerations.QuaneVelEnumUpdateInfoDownloadState;
 using PWUtil5;
 
 namespace PWUpdateInstaller.Forms
@@ -119,10 +118,10 @@ namespace PWUpdateInstaller.Forms
             }
 
             // The manager raises this for every item, so only this dialog's item updates the bar.
-            if ((object)m_InfoItem == (object)sender)
+            if (m_InfoItem == sender)
             {
                 prgBar.Value = (int)m_InfoItem.DownloadProgress;
-                if (m_InfoItem.DownloadState == PWType.eReady)
+                if (m_InfoItem.DownloadState == QuaneVelEnumUpdateInfoDownloadState.eReady)
                 {
                     this.Close();
                 }

@@ -367,7 +367,7 @@ namespace PWBO.UpdateManager.Classes
 
         PWUtil5.ActionParameterResult1<string> param = (PWUtil5.ActionParameterResult1<string>)state;
 
-        AsyncResult = (PWUtil5.AsyncResult<Object>)(param).AsyncResult;
+        AsyncResult = (PWUtil5.AsyncResult<Object>)param.AsyncResult;
 
         Exception exError = null;
 
@@ -439,16 +439,16 @@ namespace PWBO.UpdateManager.Classes
     /// BeginGetIdentificationInformation
     /// </summary>
     /// <param name="invokeid"></param>
-    /// <param name="protocollid"></param>
+    /// <param name="protocolid"></param>
     /// <param name="callback"></param>
     /// <param name="state"></param>
     /// <returns></returns>
-    public System.IAsyncResult BeginGetIdentificationInformation(string invokeid, string protocollid, AsyncCallback callback, object state)
+    public System.IAsyncResult BeginGetIdentificationInformation(string invokeid, string protocolid, AsyncCallback callback, object state)
     {
       // The protocol id travels as Result1 of the action parameter and is read back by
       // ActionGetIdentificationInformation; the async result type must be Object to match the cast
       // there and EndAction<Object>.
-      return PWUtil5.AsyncResultFactory.StartAction(new PWUtil5.ActionParameterResult1<string>(new PWUtil5.AsyncResult<Object>(callback, state), invokeid, protocollid), ActionGetIdentificationInformation);
+      return PWUtil5.AsyncResultFactory.StartAction(new PWUtil5.ActionParameterResult1<string>(new PWUtil5.AsyncResult<Object>(callback, state), invokeid, protocolid), ActionGetIdentificationInformation);
     }
 
     /// <summary>
@@ -511,7 +511,7 @@ namespace PWBO.UpdateManager.Classes
 
         PWUtil5.ActionParameterResult2<PWID.Enumerations.QuaneVelEnumUserinterfaceType, string> param = (PWUtil5.ActionParameterResult2<PWID.Enumerations.QuaneVelEnumUserinterfaceType, string>)state;
 
-        PWUtil5.AsyncResult<PWID.Classes.QuaneVelUserInterfaceInformation> AsyncResult = (PWUtil5.AsyncResult<PWID.Classes.QuaneVelUserInterfaceInformation>)(param).AsyncResult;
+        PWUtil5.AsyncResult<PWID.Classes.QuaneVelUserInterfaceInformation> AsyncResult = (PWUtil5.AsyncResult<PWID.Classes.QuaneVelUserInterfaceInformation>)param.AsyncResult;
 
         Exception exError = null;
 

@@ -155,7 +155,7 @@ namespace PWBO.UpdateManager.Classes
       get
       {
         // Returns a snapshot. Later changes to the list do not show up in it.
-        return new ReadOnlyCollection<IQuaneVelUpdateInfo>(m_Collection.ToArray<clsUpdateInfoItem>().Cast<IQuaneVelUpdateInfo>().ToList<IQuaneVelUpdateInfo>());
+        return new ReadOnlyCollection<IQuaneVelUpdateInfo>(m_Collection.ToArray().Cast<IQuaneVelUpdateInfo>().ToList());
       }
     }
 
